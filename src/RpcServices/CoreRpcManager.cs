@@ -23,6 +23,7 @@ namespace Agilent.SS.Host.Compact.RpcServices
         {
             m_clientList = new Queue<RpcClient>();
             m_serviceList = new Queue<RpcServer>();
+            m_isUsingSockets = Environment.OSVersion.Platform != PlatformID.WinCE;
         }
 
         /*
