@@ -385,15 +385,15 @@ namespace Agilent.SS.Host.Compact.Parameters
 
             this.m_rpc.AppParameterGetIqOutputSync(channel, out outMode, out markerIndex, out delayDelta, out flag);
 
-            // Codes 0 to 2 map to Off, Immediate, Synchronized in that order; code 3 or any other
-            // value leaves SyncMode unchanged, so a MarkerSynchronized setting cannot be read back
-            // through this table.
-            if (outMode >= 0 && outMode < 3)
+            // Codes 0 to 3 map to Off, Immediate, MarkerSynchronized, Synchronized, the codes the
+            // send above uses; any other value leaves SyncMode unchanged.
+            if (outMode >= 0 && outMode < 4)
             {
-                var modeEnum = new SyncModeEnum[3]  
+                var modeEnum = new SyncModeEnum[4]  
                                                   {
                                                        SyncModeEnum.Off,
                                                        SyncModeEnum.Immediate,
+                                                       SyncModeEnum.MarkerSynchronized,
                                                        SyncModeEnum.Synchronized
                                                   };
 

@@ -301,8 +301,9 @@ namespace Firmware
                     case "scpi":
                         return rest.Length > 0 ? Scpi(rest) : "usage: scpi TEXT";
                     case "app":
-                        return w.Length == 3 && OnOff(w[2], out on)
-                            ? Returned("SetApplicationState", m_command.SetApplicationState(Utf8(w[1]), on)) : "usage: app ID on|off";
+                        return w.Length >= 3 && OnOff(w[w.Length - 1], out on)
+                            ? Returned("SetApplicationState", m_command.SetApplicationState(Utf8(string.Join(" ", w.Skip(1).Take(w.Length - 2))), on))
+                            : "usage: app ID on|off";
                     case "summary":
                         return w.Length == 1 || (w.Length == 2 && w[1] == "full") ? Summary(w.Length == 2) : "usage: summary [full]";
                     case "save":

@@ -26,6 +26,10 @@ namespace HostMain.Tests
             transport.ClientOpen();
             Client = new FirmwareHostRpcClient(transport);
             ServiceProvider.AddService(typeof(FirmwareHostRpcClient), Client);
+            transport = new SocketRpcTransport(LocalAddress, Firmware.FirmwareAsynchPort);
+            transport.ClientOpen();
+            AsynchClient = new FirmwareAsynchRpcClient(transport);
+            ServiceProvider.AddService(typeof(FirmwareAsynchRpcClient), AsynchClient);
         }
 
         public static string LocalAddress
@@ -39,12 +43,15 @@ namespace HostMain.Tests
 
         public FirmwareStandIn Firmware { get; private set; }
         public FirmwareHostRpcClient Client { get; private set; }
+        public FirmwareAsynchRpcClient AsynchClient { get; private set; }
         public string Root { get; private set; }
 
         public void Dispose()
         {
             ServiceProvider.AddService(typeof(FirmwareHostRpcClient), null);
+            ServiceProvider.AddService(typeof(FirmwareAsynchRpcClient), null);
             Client.Dispose();
+            AsynchClient.Dispose();
             Firmware.Dispose();
             Directory.Delete(Root, true);
         }
