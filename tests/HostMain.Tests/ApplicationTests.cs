@@ -1,11 +1,7 @@
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using Agilent.SignalSolution.Platform.Common;
-using Agilent.SS.Api;
-using Agilent.SS.Api.Capability;
 using Agilent.SS.Application;
-using Agilent.SS.Host.Compact;
 using Firmware;
 using Xunit;
 
@@ -69,7 +65,6 @@ namespace HostMain.Tests
                 session.Quit();
             }
         }
-    
         private class NeverMeasuringApplication : StubWaveformApplication.StubWaveformApplication
         {
             public override bool IsPowerMeterMeasFinished()
@@ -81,30 +76,20 @@ namespace HostMain.Tests
         [Fact]
         public void PowerMeasurementThatNeverFinishesGivesUpAfterThreeSeconds()
         {
-            using (FirmwareLink link = new FirmwareLink())
+            NeverMeasuringApplication app = new NeverMeasuringApplication();
+            using (ControllerSession session = new ControllerSession(app))
             {
-                CapeTownCommandLineArgs.ProcessArgs(new string[0]);
-                link.Firmware.AddLicense("N7600B-EFP", 0);
-                LicenseProviderCF provider = new LicenseProviderCF();
-                provider.Start();
-                ServiceProvider.AddService(typeof(ILicenseManager), new LicenseManager(provider));
-                ServiceProvider.AddService(typeof(CapabilityRegistry), new CapabilityRegistry());
-                ServiceProvider.AddService(typeof(MessagePublisher), new AppHarnessMessagePublisher());
-                InstrumentController controller = new InstrumentController();
-                controller.Startup();
-                NeverMeasuringApplication app = new NeverMeasuringApplication();
-                ServiceProvider.AddService(typeof(ApplicationManager), new ApplicationManager(new[] { app }));
                 DirectedEventArgs frequency = new DirectedEventArgs("Freq");
                 frequency.Data.Add("Freq", 2e9);
                 app.DirectedEventReceived(app, frequency);
 
                 Stopwatch watch = Stopwatch.StartNew();
-                controller.SetApplicationState("StubNR5G", true);
+                session.Controller.SetApplicationState("StubNR5G", true);
                 Assert.InRange(watch.Elapsed.TotalSeconds, 3, 10);
-                Assert.Equal("Power measurement timed out.", link.Firmware.Messages.Single().Text);
-                AssertInOrder(link.Firmware, 0, "HwInitPowerMeasurement", "HwEndPowerMeasurement");
-                Assert.DoesNotContain(link.Firmware.HostCalls, c => c.Contains("HwPlay"));
-                ServiceProvider.AddService(typeof(ILicenseManager), null);
+                FirmwareStandIn firmware = session.Link.Firmware;
+                Assert.Equal("Power measurement timed out.", firmware.Messages.Single().Text);
+                AssertInOrder(firmware, 0, "HwInitPowerMeasurement", "HwEndPowerMeasurement");
+                Assert.DoesNotContain(firmware.HostCalls, c => c.Contains("HwPlay"));
             }
         }
     }
