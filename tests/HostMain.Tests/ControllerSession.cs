@@ -13,10 +13,10 @@ namespace HostMain.Tests
     /// </summary>
     internal sealed class ControllerSession : IDisposable
     {
-        public ControllerSession(ApplicationBase application)
+        public ControllerSession(ApplicationBase application, params string[] args)
         {
             Link = new FirmwareLink();
-            CapeTownCommandLineArgs.ProcessArgs(new string[0]);
+            CapeTownCommandLineArgs.ProcessArgs(args);
             Link.Firmware.AddLicense("N7600B-EFP", 0);
             LicenseProviderCF provider = new LicenseProviderCF();
             provider.Start();
