@@ -120,10 +120,8 @@ namespace Agilent.SS.Api
 
         public DownloadProgressEventArgs(bool aborted)
         {
-            Aborted = aborted;
         }
 
-        public bool Aborted { get; private set; }
         public int Progress { get; set; }
         public DataSource DownloadItem { get; set; }
     }
@@ -168,12 +166,7 @@ namespace Agilent.SS.Api
     {
         public IqChannel(int index, long sampleRateMax)
         {
-            Index = index;
-            SampleRateMax = sampleRateMax;
         }
-
-        public int Index { get; private set; }
-        public long SampleRateMax { get; private set; }
     }
 
     public class SystemCapability
@@ -563,18 +556,15 @@ namespace Agilent.SS.Api.Configuration
     {
         public ResourceMapping(string applicationId, IEnumerable<ILogicalResource> resources)
         {
-            ApplicationId = applicationId;
             Resources = resources.ToList();
         }
 
-        public string ApplicationId { get; private set; }
         public IList<ILogicalResource> Resources { get; private set; }
     }
 
     public class BbgConfiguration
     {
         public string ApplicationName { get; set; }
-        public BBGType Type { get; set; }
         public bool State { get; set; }
     }
 
@@ -608,7 +598,6 @@ namespace Agilent.SS.Api.Configuration
         public void SetWaveformApplication(int channel, string applicationName, BBGType type)
         {
             BbgConfigurations[channel].ApplicationName = applicationName;
-            BbgConfigurations[channel].Type = type;
         }
 
         /// <summary>

@@ -44,11 +44,9 @@ namespace Agilent.SS.Application
     {
         public DirectedEventArgs(string name)
         {
-            Name = name;
             Data = new Dictionary<string, object>();
         }
 
-        public string Name { get; private set; }
         public IDictionary<string, object> Data { get; private set; }
     }
 
@@ -314,14 +312,12 @@ namespace Agilent.SS.Framework.Common
         protected HostBase(bool isSimulation, ApplicationScpiEngine scpiEngine, ILicenseProvider licenseProvider,
             InstrumentControllerBase instrumentController)
         {
-            IsSimulation = isSimulation;
             ScpiEngine = scpiEngine;
             m_licenseProvider = licenseProvider;
             InstrumentController = instrumentController;
             ServiceProvider.AddService(typeof(CapabilityRegistry), new CapabilityRegistry());
         }
 
-        public bool IsSimulation { get; private set; }
         public ApplicationScpiEngine ScpiEngine { get; private set; }
         public InstrumentControllerBase InstrumentController { get; private set; }
 

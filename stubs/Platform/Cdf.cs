@@ -449,7 +449,7 @@ namespace Agilent.Cdf.Api.UI.Scpi.IO
 namespace Agilent.Cdf.Api.ApplicationFramework.Wp
 {
     /// <summary>
-    /// Plain stand-in of the VXI-11/SICL-LAN server: it keeps its running state and serves nothing.
+    /// Plain stand-in of the VXI-11/SICL-LAN server: it serves nothing.
     /// </summary>
     public class Lan488Server : IDisposable
     {
@@ -458,16 +458,12 @@ namespace Agilent.Cdf.Api.ApplicationFramework.Wp
         {
         }
 
-        public static bool IsRunning { get; private set; }
-
         public static void StartSiclLanServer()
         {
-            IsRunning = true;
         }
 
         public static void StopSiclLanServer()
         {
-            IsRunning = false;
             Console.WriteLine("VXI-11/SICL-LAN server stopped.");
         }
 

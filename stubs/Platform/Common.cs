@@ -43,8 +43,6 @@ namespace Agilent.SignalSolution.Platform.Common
     public enum MessageType
     {
         Error,
-        Warning,
-        Information,
     }
 
     /// <summary>
@@ -60,13 +58,9 @@ namespace Agilent.SignalSolution.Platform.Common
         public SignalSolutionMessage(string message, string details, MessageType type)
             : base(message)
         {
-            Details = details;
-            Type = type;
             Number = -200;
         }
 
-        public string Details { get; private set; }
-        public MessageType Type { get; private set; }
         public int Number { get; set; }
     }
 
@@ -160,10 +154,7 @@ namespace Agilent.SS.Framework
     {
         public ScpiNodeNameAttribute(string name)
         {
-            Name = name;
         }
-
-        public string Name { get; private set; }
     }
 
     [Serializable]

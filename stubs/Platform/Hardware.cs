@@ -240,7 +240,6 @@ namespace Agilent.SignalSolution.Platform.Hardware
 
     public class BoardInfo
     {
-        public string Name { get; set; }
         public int DeviceType { get; set; }
     }
 
@@ -256,7 +255,6 @@ namespace Agilent.SignalSolution.Platform.Hardware
 
     public enum ShiftValues
     {
-        single_qs,
         double_qs,
     }
 
@@ -485,7 +483,7 @@ namespace Agilent.SS.Hardware.Component
 
         public BoardInfo GetBoardInfo()
         {
-            return new BoardInfo { Name = TheBoard.Name };
+            return new BoardInfo();
         }
     }
 
@@ -500,20 +498,13 @@ namespace Agilent.SS.Hardware.Component
         {
         }
 
-        public int DataTransformerState { get; private set; }
-        public bool DataTransformerDataFlowEnabled { get; private set; }
-        public FeldsparSetup FeldsparSetup { get; private set; }
-        public int PhaseAccumulationClearCount { get; private set; }
-
         public void SetDataTransformerState(int state)
         {
-            DataTransformerState = state;
             Console.WriteLine("Wideband device: data transformer state {0}", state);
         }
 
         public void SetDataTransformerDataFlowEnable(bool enable)
         {
-            DataTransformerDataFlowEnabled = enable;
             Console.WriteLine("Wideband device: data flow {0}", enable ? "on" : "off");
         }
 
@@ -524,13 +515,11 @@ namespace Agilent.SS.Hardware.Component
 
         public void SetDataTransformerFeldsparSetup(FeldsparSetup setup)
         {
-            FeldsparSetup = setup;
             Console.WriteLine("Wideband device: Feldspar setup {0}", BitConverter.ToString(setup.Contents));
         }
 
         public void ClearDataTransformerFeldsparFreqOffsetPhaseAccumulation()
         {
-            PhaseAccumulationClearCount++;
             Console.WriteLine("Wideband device: phase accumulation cleared");
         }
     }
@@ -898,17 +887,11 @@ namespace Agilent.SS.Diagnostic
         public BoardTypeEnum BoardType { get; private set; }
         public int BoardIndex { get; private set; }
         public byte[] HwId { get; private set; }
-        public byte[] PartNumber { get; private set; }
-        public byte[] SerialNumber { get; private set; }
-        public byte[] Name { get; private set; }
 
         public void SetBoardDescription(byte[] hwId, byte[] partNumber, byte[] serialNumber, byte[] revision,
             byte ofRevision, byte[] name, byte[] optionFlags, byte[] extraInfo)
         {
             HwId = hwId;
-            PartNumber = partNumber;
-            SerialNumber = serialNumber;
-            Name = name;
         }
     }
 

@@ -38,10 +38,12 @@ namespace HostMain.Tests
         [Fact]
         public void ModeAndDeviceCommandsReachTheHost()
         {
-            using (FirmwareSession session = new FirmwareSession(firmware => firmware.AddLicense("N7600B-EFP", 0)))
+            using (FirmwareSession session = new FirmwareSession(firmware => firmware.AddLicense("N7600B-EFP", 0), "/simulation"))
             {
                 FirmwareStandIn firmware = session.Firmware;
                 session.Execute("app STUB on", "HwPlay");
+                firmware.Execute("boardinfo 1 PN SER REV NAME 2 3 4");
+                firmware.Execute("aux 1");
                 firmware.Execute("dtstate StubNR5G 3");
                 firmware.Execute("flow on");
                 firmware.Execute("feldspar 0102ff");
