@@ -196,7 +196,7 @@ namespace Agilent.SS.Host.Compact
         }
 
         /// <summary>
-        /// Blocks until a line consisting of exactly "q" is read.
+        /// Blocks until a line consisting of exactly "q" is read or the input ends.
         /// </summary>
         private void ScpiConsole()
         {
@@ -207,7 +207,7 @@ namespace Agilent.SS.Host.Compact
             do
             {
                 line = Console.ReadLine();
-            } while (line != "q");
+            } while (line != "q" && line != null);
 
             Console.WriteLine("Quitting....");
         }

@@ -285,8 +285,7 @@ namespace Agilent.SS.Host.Compact
                                                           Dictionary<string, int> deployList)
         {
             // Both sides must be non-empty and the same size, and every local file name must map
-            // to an equal size. Names are looked up exactly as they are on disk, but the list keys
-            // are upper-cased, so a mixed-case file name fails the check.
+            // to an equal size. Names are looked up upper-cased, as the list keys are stored.
             if (localFiles == null || deployList == null ||
                localFiles.Count != deployList.Count || localFiles.Count == 0)
             {
@@ -299,10 +298,10 @@ namespace Agilent.SS.Host.Compact
             {
                 foreach (var f in localFiles)
                 {
-                    if (deployList.ContainsKey(((FileSystemInfo)f).Name))
+                    if (deployList.ContainsKey(((FileSystemInfo)f).Name.ToUpper()))
                     {
                         if (((FileSystemInfo)f).Exists &&
-                            deployList[((FileSystemInfo)f).Name] == f.Length)
+                            deployList[((FileSystemInfo)f).Name.ToUpper()] == f.Length)
                         { passCount++; }
                         else
                         {
@@ -416,7 +415,8 @@ namespace Agilent.SS.Host.Compact
         private static bool MoveNeed2UpdateFiles(string appsDirectory, string sourceAppDir)
         {
             // Replaces APPS\<app> with the update folder of the same name. The old folder is
-            // deleted first because Directory.Move fails if the destination exists.
+            // moved aside first because Directory.Move fails if the destination exists, and it is
+            // put back if the update cannot be moved in.
             if (String.IsNullOrEmpty(appsDirectory) ||
                 String.IsNullOrEmpty(sourceAppDir))
             {
@@ -446,15 +446,32 @@ namespace Agilent.SS.Host.Compact
                     return false;
                 }
 
-                //delete the target application directory first
-                Delete(targetAppDst);
+                //move the target application directory aside first
+                string oldAppDst = targetAppDst + ".OLD";
+                Delete(oldAppDst);
+                if (Directory.Exists(targetAppDst))
+                {
+                    Directory.Move(targetAppDst, oldAppDst);
+                }
 
                 //move entire application directory to destination, alternative, can
                 //copy the single file, however this MAY create error with 
                 //MS.Net Framework, we want to limit at most time that copy a file
                 //successful, so move a directory at once takes more chance 
                 //to success by one time.
-                Directory.Move(sourceAppDir, targetAppDst);
+                try
+                {
+                    Directory.Move(sourceAppDir, targetAppDst);
+                }
+                catch
+                {
+                    if (Directory.Exists(oldAppDst))
+                    {
+                        Directory.Move(oldAppDst, targetAppDst);
+                    }
+                    throw;
+                }
+                Delete(oldAppDst);
             }
             catch (ArgumentException)
             {

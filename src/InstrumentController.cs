@@ -163,6 +163,18 @@ namespace Agilent.SS.Host.Compact
             }
         }
 
+        /// <summary>
+        /// Puts back the playback that a power measurement held: while the instrument plays, the
+        /// host's data paths run again.
+        /// </summary>
+        internal void RestoreApplicationState()
+        {
+            if (IsPlaying)
+            {
+                m_hwController.ProcessProcedure(ProcedureType.Arm, new ArmEventArgs(true, false));
+            }
+        }
+
         internal void InformAppIsTurningOn(string appId)
         {
             if (Firmware != null)

@@ -48,9 +48,14 @@ namespace Agilent.SS.Host.Compact
                 app = AppManager.GetApplicationByScpiName(appId);
             if (app == null)
                 app = AppManager.GetApplicationByName(appId);
-            // If no loaded app can be resolved, the hardware is not armed at all.
+            // If no loaded app can be resolved, the hardware is not armed at all; armed
+            // applications are still told that the arm ended.
             if (app == null)
+            {
+                if (armApplications && AppManager != null)
+                    AppManager.ParentProcedureEnded(ProcedureType.Arm, ProcedureResultEnum.OK);
                 return;
+            }
 
             // this needs to be called for parameter change events to be called
             if (sendParameter)

@@ -49,12 +49,8 @@ namespace Agilent.SS.Host.Compact
                 else
                 {
                     openFile = true;
-                    var fi = new FileInfo(filename);
-                    // Saving to a file requires the file to exist already; OpenWrite does not
-                    // truncate, so a shorter save leaves old trailing bytes.
-                    if (fi.Exists == false)
-                        throw new FileNotFoundException(String.Format(StringResources.Runtime_FILE_NOT_FOUND, filename));
-                    stream = File.OpenWrite(filename);
+                    // A new file is created, and an existing one is replaced whole.
+                    stream = File.Create(filename);
                 }
 
                 var instController = InstController;

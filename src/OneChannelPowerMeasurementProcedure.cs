@@ -3,8 +3,8 @@ using Agilent.SS.Api;
 namespace Agilent.SS.Host.Compact
 {
     /// <summary>
-    /// Power measurement step that records app playback state before and after, and skips the
-    /// measurement when not playing.
+    /// Power measurement step that records app playback state before and restores it after, and
+    /// skips the measurement when not playing.
     /// </summary>
     public class OneChannelPowerMeasurementProcedure : PowerMeasurementHelper
     {
@@ -40,7 +40,7 @@ namespace Agilent.SS.Host.Compact
             InstrumentController inst = InstController as InstrumentController;
             if (inst != null)
             {
-                inst.StoreApplicationState();
+                inst.RestoreApplicationState();
             }
         }
     }

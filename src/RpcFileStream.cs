@@ -19,8 +19,8 @@ namespace Agilent.SS.Host.Compact
 
         FirmwareHostRpcClient m_rpc;
         /// <summary>
-        /// The handle stays -1 when opening fails, and every member then falls back to a no-op or a
-        /// zero result.
+        /// The handle is -1 once the stream is closed, and every member then falls back to a no-op
+        /// or a zero result.
         /// </summary>
         int m_fh = INVALID_RPC_FH;
 
@@ -31,20 +31,29 @@ namespace Agilent.SS.Host.Compact
             m_rpc = ServiceProvider.GetService<FirmwareHostRpcClient>();
             if (m_rpc != null)
             {
+                // CreateNew fails on an existing file, and OpenOrCreate creates a missing one.
+                if (createMode == FileMode.CreateNew || createMode == FileMode.OpenOrCreate)
+                {
+                    byte[] path = System.Text.Encoding.UTF8.GetBytes(fileName);
+                    long size, lastModified;
+                    bool exists = m_rpc.FileSystemGetAttribs(path, path.Length, out size, out lastModified) && size >= 0;
+                    if (exists && createMode == FileMode.CreateNew)
+                        throw new IOException(String.Format("The file {0} already exists.", fileName));
+                    if (!exists && createMode == FileMode.OpenOrCreate)
+                        createMode = FileMode.Create;
+                }
+
                 string openMode = "";
                 switch (createMode)
                 {
                     case FileMode.Create: // or O_CREAT | O_TRUNC fopen( filename, "w+b" )   
                     case FileMode.CreateNew: // or O_CREAT | O_EXCL fopen( filename, "w+b" )              
-                        // Create and CreateNew map to the same mode, so CreateNew does not fail
-                        // when the file already exists.
                         if (permission == FileAccess.Read || permission == FileAccess.ReadWrite)
                             openMode = "w+";
                         else if (permission == FileAccess.Write)
                             openMode = "w";
                         break;
-                    // Open and OpenOrCreate map to the same r/r+ modes, so OpenOrCreate does not
-                    // create a missing file.
+                    // Open and OpenOrCreate of an existing file map to the same r/r+ modes.
                     case FileMode.Open: // or OPEN_EXISTING O_RDONLY  or fopen( filename, "rb" ) 
                     case FileMode.OpenOrCreate://  OPEN_ALWAYS fopen( filename, "r+b" ) 
                         if (permission == FileAccess.Read)
@@ -61,8 +70,7 @@ namespace Agilent.SS.Host.Compact
                     default:
                         break;
                 }
-                // For Truncate or other unmapped modes, no open is attempted and the stream stays
-                // invalid.
+                // For Truncate or other unmapped modes, no open is attempted.
                 if (string.Compare(openMode, "") != 0)
                 {
                     byte[] name = System.Text.Encoding.UTF8.GetBytes(fileName);
@@ -72,6 +80,8 @@ namespace Agilent.SS.Host.Compact
                         m_access = permission;
                 }
             }
+            if (m_fh == INVALID_RPC_FH)
+                throw new IOException(String.Format("Could not open {0}.", fileName));
         }
 
         public override bool CanRead
@@ -178,10 +188,11 @@ namespace Agilent.SS.Host.Compact
                 {
                     byte[] tempBuffer = new byte[count];
                     Buffer.BlockCopy(buffer, offset, tempBuffer, 0, count);
-                    // The number of bytes actually written is not reported back, because
-                    // Stream.Write returns nothing.
                     m_rpc.FileWrite(m_fh, count, tempBuffer, out actual);
                 }
+                // Stream.Write returns nothing, so a short write is raised.
+                if (actual != count)
+                    throw new IOException(String.Format("Wrote {0} of {1} bytes.", actual, count));
             }
         }
 
@@ -212,8 +223,8 @@ namespace Agilent.SS.Host.Compact
                         break;
                 }
 
-                // The offset is narrowed to int for the RPC, so positions beyond 2 GB wrap around.
-                int pos2 = (int)offset;
+                // The offset travels as a long, so positions beyond 2 GB are kept.
+                long pos2 = offset;
                 m_rpc.FileSeek(m_fh, pos2, seekmode);
                 // The returned position comes from FileTell after the seek, not from the offset
                 // that was asked for.

@@ -168,8 +168,8 @@ namespace Agilent.SS.Host.Compact
                 // an empty path.
                 if (length > 0)
                 {
-                    // The reply is decoded as ASCII, whereas the request was sent as UTF-8.
-                    mappedPathName = System.Text.Encoding.ASCII.GetString(target, 0, length);
+                    // The reply is decoded as UTF-8, as the request was sent.
+                    mappedPathName = System.Text.Encoding.UTF8.GetString(target, 0, length);
                     bret = true;
                 }
             }

@@ -152,7 +152,11 @@ namespace Agilent.SS.Host.Compact.Command
         /// <returns>Operation status</returns>
         public bool PresetState()
         {
-            // Unlike the other calls, this does not check for a missing controller.
+            if (m_instControl == null)
+            {
+                return false;
+            }
+
             m_instControl.PreSet();
             // Discards any partly loaded state so it cannot be recalled after the preset.
             m_stateBuf = null;
@@ -285,6 +289,11 @@ namespace Agilent.SS.Host.Compact.Command
             int vufRevStrLen, byte[] nameStr, int nameStrLen,
             int ofRev, int optionFlags, int extra)
         {
+            if (m_instControl == null)
+            {
+                return false;
+            }
+
             // The string length arguments are not passed on, so whole arrays are handed to the
             // controller.
             m_instControl.SetBoardDescription(hwId, partNumStr, serialNumStr, vufRevStr, nameStr,

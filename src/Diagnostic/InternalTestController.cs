@@ -154,23 +154,28 @@ namespace Agilent.SS.Host.Compact.Diagnostic
                         Stream fs2 = fs.Open(fname2, FileAccess.Write);
                         if (fs2 != null)
                         {
-                            int totalWrite = 0;
-                            byte[] buf = new byte[par2];
-                            for (int i = 0; i < par2; i++)
+                            try
                             {
-                                buf[i] = (byte)('A' + totalWrite);
-                                totalWrite = (totalWrite + 1) % 26;
+                                int totalWrite = 0;
+                                byte[] buf = new byte[par2];
+                                for (int i = 0; i < par2; i++)
+                                {
+                                    buf[i] = (byte)('A' + totalWrite);
+                                    totalWrite = (totalWrite + 1) % 26;
+                                }
+
+                                DateTime t1 = DateTime.Now;
+                                for (int i = 0; i < par3; i++)
+                                    fs2.Write(buf, 0, buf.Length);
+                                DateTime t2 = DateTime.Now;
+
+                                TimeSpan ts = t2 - t1;
+                                Console.WriteLine("Write time = " + ts.TotalMilliseconds + " ms (" + (par2 * par3 / 1024 / ts.TotalSeconds) + " KB/sec)");
                             }
-
-                            DateTime t1 = DateTime.Now;
-                            for (int i = 0; i < par3; i++)
-                                fs2.Write(buf, 0, buf.Length);
-                            DateTime t2 = DateTime.Now;
-
-                            TimeSpan ts = t2 - t1;
-                            Console.WriteLine("Write time = " + ts.TotalMilliseconds + " ms (" + (par2 * par3 / 1024 / ts.TotalSeconds) + " KB/sec)");
-
-                            fs2.Close();
+                            finally
+                            {
+                                fs2.Close();
+                            }
                         }
                         else
                         {
@@ -220,7 +225,7 @@ namespace Agilent.SS.Host.Compact.Diagnostic
 
                             totalRead = fs4.Read(buf, 0, buf.Length);
 
-                            Console.WriteLine("Read {0} bytes, new position is {1}", buf.Length, fs4.Position);
+                            Console.WriteLine("Read {0} bytes, new position is {1}", totalRead, fs4.Position);
 
                             fs4.Seek(buf.Length, SeekOrigin.Current);
 
@@ -299,8 +304,9 @@ namespace Agilent.SS.Host.Compact.Diagnostic
                         break;
                 }
             }
-            catch
+            catch (Exception e)
             {
+                Console.WriteLine("Error in test #{0}: {1}", id, e.Message);
             }
         }
 

@@ -153,9 +153,8 @@ namespace Agilent.SS.Host.Compact.Parameters
 
         private void SendParamsToFirmware(string appId, int channel, MarkerRoutingParameters mkrRoutings)
         {
-            // Empty arrays are the fallback if reading or encoding a name throws; the catch
-            // swallows everything, so a failure partway keeps earlier names and sends empty ones
-            // after it.
+            // Empty arrays are the fallback if reading or encoding a name throws; a null name is
+            // sent empty without emptying the names after it.
             byte[] mk1 = System.Text.Encoding.UTF8.GetBytes("");
             byte[] mk2 = System.Text.Encoding.UTF8.GetBytes("");
             byte[] mk3 = System.Text.Encoding.UTF8.GetBytes("");
@@ -163,10 +162,10 @@ namespace Agilent.SS.Host.Compact.Parameters
 
             try
             {
-                mk1 = System.Text.Encoding.UTF8.GetBytes(mkrRoutings.Marker1Name);
-                mk2 = System.Text.Encoding.UTF8.GetBytes(mkrRoutings.Marker2Name);
-                mk3 = System.Text.Encoding.UTF8.GetBytes(mkrRoutings.Marker3Name);
-                mk4 = System.Text.Encoding.UTF8.GetBytes(mkrRoutings.Marker4Name);
+                mk1 = System.Text.Encoding.UTF8.GetBytes(mkrRoutings.Marker1Name ?? "");
+                mk2 = System.Text.Encoding.UTF8.GetBytes(mkrRoutings.Marker2Name ?? "");
+                mk3 = System.Text.Encoding.UTF8.GetBytes(mkrRoutings.Marker3Name ?? "");
+                mk4 = System.Text.Encoding.UTF8.GetBytes(mkrRoutings.Marker4Name ?? "");
             }
             catch { }
 
@@ -227,7 +226,7 @@ namespace Agilent.SS.Host.Compact.Parameters
             //59790 Return before doing anything if not in legacy mode
             if (!IsInLegacyMode)
                 return;
-             // Immediate and External both map to 3, and an unlisted source sends 0.
+             // The codes 1 to 4 match the read-back below, and an unlisted source sends 0.
              int source = 0;
              switch (legacyTrigger.Source)
              {
@@ -241,7 +240,7 @@ namespace Agilent.SS.Host.Compact.Parameters
                      source = 3;
                      break;
                  case TriggerSourceEnum.External:
-                     source = 3;
+                     source = 4;
                      break;
                  default:
                      break;
@@ -423,9 +422,8 @@ namespace Agilent.SS.Host.Compact.Parameters
                 this.m_rpc.AppParameterGetIqOutputSync(channel, out mode, out markerIndex, out delayDelta, out flag);
 
                
-                // Codes 1 to 4 map to Continuous, Armed, Immediate, External, so a read-back of 3
-                // gives Immediate even when External was sent. Out-of-range codes leave each field
-                // unchanged.
+                // Codes 1 to 4 map to Continuous, Armed, Immediate, External, the codes the send
+                // above uses. Out-of-range codes leave each field unchanged.
                 if (source >= 1 && source < 5)
                 {
                     var sourceEnum = new TriggerSourceEnum[4] 

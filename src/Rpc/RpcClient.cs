@@ -1,4 +1,5 @@
 using Agilent.SS.Host.Compact.Rpc;
+using Agilent.SS.Host.Compact.RpcServices;
 
 namespace Agilent.SS.Host.Compact.Rpc
 {
@@ -34,6 +35,11 @@ namespace Agilent.SS.Host.Compact.Rpc
                     int responseByteCount = response[1];
                     /* get result code; only first 0-15 bits are result; upper ones are warnings */
                     int resultCode = response[2];
+                    ret = ret && (resultCode & 0xFFFF) == RpcError.Success;
+                }
+                else
+                {
+                    ret = false;
                 }
             }
             else

@@ -51,6 +51,7 @@ namespace Agilent.SS.Host.Compact.Rpc
 
             while (this.m_receiveConnections && transport != null && transport.ServerAccept())
             {
+                callSuccess = true;             /* each connection starts afresh */
                 while (callSuccess && m_receiveConnections && this.internalGet(header, 8))
                 {
                     if (header[0] != RPC_CALL_COOKIE)
@@ -70,6 +71,16 @@ namespace Agilent.SS.Host.Compact.Rpc
         }
 
         protected abstract bool dispatch (int functionCode);
+
+        /* a disposed server is no longer listed */
+        protected override void Dispose(bool fromDisposeFunc)
+        {
+            lock (s_serviceData)
+            {
+                s_serviceData.RemoveAll(data => data.connectId == getTransport().GetConnectionId());
+            }
+            base.Dispose(fromDisposeFunc);
+        }
         
         protected bool beginResponse (int responseByteCount, int responseCode)
         {

@@ -202,23 +202,22 @@ namespace Agilent.SS.Host.Compact.Rpc
                 int firstPutCount = m_commBufferMax - m_commBufferCount;
                 /* flush comm buffer and send part of buf */
                 int sentByteCount;
-                m_transport.Write(m_commBuffer, m_commBufferCount, out sentByteCount);
+                ret = m_transport.Write(m_commBuffer, m_commBufferCount, out sentByteCount);
                 m_commBufferCount = 0;
-                m_transport.Write(buf, 0, firstPutCount, out sentByteCount);
-                m_transport.Flush();        /* send the remainder */
+                ret = ret && m_transport.Write(buf, 0, firstPutCount, out sentByteCount);
+                ret = ret && m_transport.Flush();        /* send the remainder */
                 int remainCount = bufCount - firstPutCount;
-                while (remainCount > m_commBufferMax)
+                while (ret && remainCount > m_commBufferMax)
                 {
-                    m_transport.Write(buf, bufCount - remainCount, m_commBufferMax, out sentByteCount);
-                    m_transport.Flush();
+                    ret = m_transport.Write(buf, bufCount - remainCount, m_commBufferMax, out sentByteCount);
+                    ret = ret && m_transport.Flush();
                     remainCount -= sentByteCount;
                 }
-                if (remainCount > 0)
+                if (ret && remainCount > 0)
                 {
                     Buffer.BlockCopy(buf, bufCount - remainCount, m_commBuffer, 0, remainCount);
                     m_commBufferCount = remainCount;
                 }
-                ret = true;
             }
             return ret;
         }
@@ -240,28 +239,23 @@ namespace Agilent.SS.Host.Compact.Rpc
                 Buffer.BlockCopy(m_commBuffer, m_commBufferIndex, buf, 0, firstGetCount);
                 int currGetCount = firstGetCount;
                 m_commBufferIndex += firstGetCount;
-                while (bufCount - currGetCount > m_commBufferMax)
+                ret = true;
+                while (ret && bufCount - currGetCount > m_commBufferMax)
                 {
                     int actuallyReadCount;
-                    m_transport.Read(buf, currGetCount, m_commBufferMax, out actuallyReadCount);
+                    ret = m_transport.Read(buf, currGetCount, m_commBufferMax, out actuallyReadCount);
                     currGetCount += actuallyReadCount;
                 }
-                if (currGetCount < bufCount)
+                while (ret && currGetCount < bufCount)
                 {
-                    /* read another record into the "empty" buffer */
-                    if (this.m_transport.Read (m_commBuffer, 0, m_commBufferMax, out m_commBufferCount))
-                    {
-                        /* copy part or all from there */
-                        int reqByteCount = bufCount - currGetCount > m_commBufferCount ? m_commBufferCount : bufCount - currGetCount;
-                        Buffer.BlockCopy(m_commBuffer, 0, buf, currGetCount, reqByteCount);
-                        /* adjust markers */
-                        m_commBufferIndex = reqByteCount;
-                        ret = true;
-                    }
-                }
-                else
-                {
-                    ret = true;
+                    /* read another record into the "empty" buffer; a failed read leaves it empty */
+                    ret = this.m_transport.Read (m_commBuffer, 0, m_commBufferMax, out m_commBufferCount);
+                    /* copy part or all from there */
+                    int reqByteCount = bufCount - currGetCount > m_commBufferCount ? m_commBufferCount : bufCount - currGetCount;
+                    Buffer.BlockCopy(m_commBuffer, 0, buf, currGetCount, reqByteCount);
+                    /* adjust markers */
+                    m_commBufferIndex = reqByteCount;
+                    currGetCount += reqByteCount;
                 }
             }
             return ret;

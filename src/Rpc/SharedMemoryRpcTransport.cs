@@ -132,14 +132,14 @@ namespace Agilent.SS.Host.Compact.Rpc
                 // So we need to be able ignore if it is called twice.
                 if (disposeManaged)
                 {
+                    // Set before closing so that any loop still waiting in Read, Write or
+                    // ServerAccept leaves after its current poll instead of using a closed object.
+                    m_abort = true;
+
                     // Only one of the two closes acts, depending on which side opened the
                     // transport.
                     this.ClientClose();
                     this.ServerClose();
-                    
-                    // Set after closing so that any loop still waiting in Read, Write or
-                    // ServerAccept leaves within one poll interval.
-                    m_abort = true;
                 }
 
                 m_isDisposed = true;
@@ -458,8 +458,7 @@ namespace Agilent.SS.Host.Compact.Rpc
                         // buffer freed after one read.
                         int bytesToRead = (bytesWritten > numToRead) ? numToRead : bytesWritten;
                         IntPtr sourceAddress = new IntPtr(sharedMemory.ToInt32() + TRANSMIT_HEADER_BYTES);
-                        // Copies into buf from index zero; bufOffset is not used here.
-                        Marshal.Copy(sourceAddress, buf, 0, bytesToRead);
+                        Marshal.Copy(sourceAddress, buf, bufOffset, bytesToRead);
                         bytesRead = bytesToRead;
                         // Clearing the header before signalling free lets the next writer start
                         // again at offset zero.
@@ -639,8 +638,7 @@ namespace Agilent.SS.Host.Compact.Rpc
                 {
                     int errorCode = Marshal.GetLastWin32Error();
                     // An existing event counts as failure because the server must own new objects;
-                    // the handle is closed but m_event keeps the closed value, so later calls on
-                    // this wrapper see it as still valid.
+                    // the handle is closed and the wrapper is left without one.
                     if ( errorCode != 0x000000B7 ) // ERROR_ALREADY_EXISTS
                     {
                         b = true;
@@ -649,6 +647,7 @@ namespace Agilent.SS.Host.Compact.Rpc
                     {
                         // Special case: Open() was required instead of Create()
                         CloseHandle(m_event);
+                        m_event = WinCeEventHandle.HANDLE_INVALID;
                     }
                 }
             }

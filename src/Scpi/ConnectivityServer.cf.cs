@@ -180,8 +180,7 @@ namespace Agilent.SS.Host.Compact.Scpi
 
         internal int StreamRead(byte[] outBuf, int offset, int numToRead)
         {
-            // The offset argument is ignored; data always lands at the start of outBuf.
-            return m_outputStream.Read(outBuf, 0, numToRead);
+            return m_outputStream.Read(outBuf, offset, numToRead);
         }
 
         /// <summary>

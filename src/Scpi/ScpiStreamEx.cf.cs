@@ -23,6 +23,7 @@ namespace Agilent.SS.Host.Compact.Scpi
         string              m_name;
         ScpiParser          m_parser;
         bool                m_readerIsPending;
+        int                 m_responseTimeoutMs;
 
         #endregion
 
@@ -55,6 +56,7 @@ namespace Agilent.SS.Host.Compact.Scpi
             m_parser = parser;
             m_buffer = new Queue<byte>(bufferSize);
             m_inputAvailable = new EventWaitHandle(false, EventResetMode.AutoReset);
+            m_responseTimeoutMs = responseTimeoutMs;
         }
 
 
@@ -120,8 +122,9 @@ namespace Agilent.SS.Host.Compact.Scpi
                 {
                     OnReaderPending();
                 }
-                // Waits with no timeout; only a later write wakes it.
-                m_inputAvailable.WaitOne();
+                // Waits until a later write wakes it, or for the response timeout (-1: none); a
+                // timed-out read returns no bytes.
+                m_inputAvailable.WaitOne(m_responseTimeoutMs, false);
             }
 
             m_readerIsPending = false;

@@ -1,7 +1,10 @@
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using Agilent.SignalSolution.Platform.Common;
+using Agilent.SS.Api;
 using Agilent.SS.Application;
+using Agilent.SS.Diagnostic;
 using Firmware;
 using Xunit;
 
@@ -65,6 +68,19 @@ namespace HostMain.Tests
                 session.Quit();
             }
         }
+        [Fact]
+        public void PowerMeasurementWhilePlayingPutsTheDataPathsBack()
+        {
+            using (ControllerSession session = new ControllerSession(new StubWaveformApplication.StubWaveformApplication(), "/simulation"))
+            {
+                session.Controller.SetApplicationState("StubNR5G", true);
+                var board = ServiceProvider.GetService<DiagnosticAccess>().HardwareResourceManager.GetFxDevice(0).TheBoard;
+                Assert.Equal(3UL, board["FX_RESET_CNTRL"]);
+                session.Controller.ProcessProcedure(ProcedureType.PowerMeasurement);
+                Assert.Equal(3UL, board["FX_RESET_CNTRL"]);
+            }
+        }
+
         private class NeverMeasuringApplication : StubWaveformApplication.StubWaveformApplication
         {
             public override bool IsPowerMeterMeasFinished()

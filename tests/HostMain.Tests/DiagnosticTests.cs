@@ -62,6 +62,10 @@ namespace HostMain.Tests
                 Assert.Equal(new byte[] { 5, 6 }, name.Take(2));
                 Assert.Equal(new byte[] { 8, 9, 10 }, new[] { ofRevision[0], optionFlags[0], extraInfo[0] });
                 Assert.True(diagnostics.HardwareResourceManager.GetFxDevice(0).GetTigerSharc(0).IsBooted);
+
+                diagnostics.ReadBoardDescription(BoardTypeEnum.Fx, 1, out hwId, out partNum, out serialNum, out revision,
+                    out ofRevision, out name, out optionFlags, out extraInfo);
+                Assert.Equal(new byte[16], hwId);
             }
         }
 

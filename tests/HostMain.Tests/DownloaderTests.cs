@@ -11,6 +11,40 @@ namespace HostMain.Tests
 {
     public class DownloaderTests
     {
+        private class AbortingSource : DataSource
+        {
+            public AbortingSource(SigGenDownloader downloader)
+            {
+                Description = new DataSourceDescription("generated", false, 3 * 8192, 3 * 32768);
+                Downloader = downloader;
+            }
+
+            private SigGenDownloader Downloader { get; set; }
+
+            public override byte[] GetByte(int count)
+            {
+                Downloader.AbortRequested = true;
+                return new byte[count];
+            }
+        }
+
+        [Fact]
+        public void AbortedDownloadSetsNoPayloadAndReportsNoCompletion()
+        {
+            using (FirmwareLink link = new FirmwareLink())
+            {
+                ServiceProvider.AddService(typeof(FileSystemBase), new SigGenFileSystem());
+                ServiceProvider.AddService(typeof(Agilent.SS.Api.Capability.CapabilityRegistry), new Agilent.SS.Api.Capability.CapabilityRegistry());
+                SigGenDownloader downloader = new SigGenDownloader(1);
+                var progress = new System.Collections.Generic.List<int>();
+                downloader.DownloadProgress += (sender, e) => progress.Add(e.Progress);
+                downloader.SetDataSource(0, new AbortingSource(downloader));
+                downloader.Arm();
+                Assert.DoesNotContain(100, progress);
+                Assert.DoesNotContain(link.Firmware.HostCalls, c => c.Contains("HwSetPayload"));
+            }
+        }
+
         [Fact]
         public void UserFileIsCopiedToThePayloadAgainOnlyAfterEitherFileChanged()
         {

@@ -15,10 +15,12 @@ namespace HostMain.Tests
             using (FirmwareLink link = new FirmwareLink())
             {
                 File.WriteAllText(Path.Combine(link.Root, "f.txt"), "abc");
+                Assert.Throws<IOException>(() => new RpcFileStream("f.txt", FileMode.CreateNew, FileAccess.Write));
+                Assert.Equal("abc", File.ReadAllText(Path.Combine(link.Root, "f.txt")));
                 var cases = new[]
                 {
                     Tuple.Create(FileMode.Create, FileAccess.Read, "w+"),
-                    Tuple.Create(FileMode.CreateNew, FileAccess.Write, "w"),
+                    Tuple.Create(FileMode.Create, FileAccess.Write, "w"),
                     Tuple.Create(FileMode.Open, FileAccess.Read, "r"),
                     Tuple.Create(FileMode.OpenOrCreate, FileAccess.ReadWrite, "r+"),
                     Tuple.Create(FileMode.Append, FileAccess.ReadWrite, "a+"),
@@ -34,23 +36,24 @@ namespace HostMain.Tests
                         Assert.Equal(c.Item2 != FileAccess.Read, stream.CanWrite);
                     }
                 }
+                using (RpcFileStream stream = new RpcFileStream("new.txt", FileMode.OpenOrCreate, FileAccess.ReadWrite))
+                {
+                    Assert.True(stream.CanWrite);
+                }
+                Assert.True(File.Exists(Path.Combine(link.Root, "new.txt")));
             }
         }
 
         [Fact]
-        public void StreamWithoutAFirmwareHandleDoesNothing()
+        public void StreamThatGetsNoFirmwareHandleThrows()
         {
             using (FirmwareLink link = new FirmwareLink())
             {
-                foreach (RpcFileStream stream in new[] { new RpcFileStream("f.txt", FileMode.Truncate, FileAccess.Write), new RpcFileStream("missing", FileMode.Open, FileAccess.Read) })
-                {
-                    Assert.False(stream.CanRead || stream.CanWrite || stream.CanSeek);
-                    Assert.Equal(0, stream.Read(new byte[10], 0, 10));
-                    Assert.Equal(0, stream.Length);
-                    stream.Dispose();
-                }
-                Assert.DoesNotContain(link.Firmware.HostCalls, c => c.Contains("FileOpen name=\"f.txt\"") || c.Contains("FileRead") || c.Contains("FileClose"));
+                Assert.Throws<IOException>(() => new RpcFileStream("f.txt", FileMode.Truncate, FileAccess.Write));
+                Assert.Throws<IOException>(() => new RpcFileStream("missing", FileMode.Open, FileAccess.Read));
+                Assert.DoesNotContain(link.Firmware.HostCalls, c => c.Contains("FileOpen name=\"f.txt\""));
             }
+            Assert.Throws<IOException>(() => new RpcFileStream("f.txt", FileMode.Open, FileAccess.Read));
         }
 
         [Fact]

@@ -1,4 +1,10 @@
+using System.Diagnostics;
 using System.Linq;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
+using Agilent.Cdf.Api.UI.Scpi;
+using Agilent.SS.Host.Compact.Scpi;
 using Firmware;
 using Xunit;
 
@@ -11,6 +17,11 @@ namespace HostMain.Tests
         {
             using (FirmwareSession session = new FirmwareSession(firmware =>
             {
+                // A call with a bad cookie ends only its own connection.
+                using (TcpClient bad = new TcpClient(FirmwareLink.LocalAddress, 5976))
+                {
+                    bad.GetStream().Write(new byte[8], 0, 8);
+                }
                 firmware.AddLicense("N7600B-EFP", 0);
                 firmware.AddLicense("N7600S-SUB", 20991231);
             }))
@@ -41,6 +52,33 @@ namespace HostMain.Tests
                 Assert.Equal("0,\"No error\"", firmware.Execute("scpi SYST:ERR?"));
 
                 session.Quit();
+            }
+        }
+
+        [Fact]
+        public void ScpiResponseIsReadAtTheCallersOffsetAndAReadWithoutOneTimesOut()
+        {
+            ConnectivityServer server = ConnectivityServer.Instance;
+            server.StartServers(new ScpiParser(), ConnectivityServer.ServerType.Generic);
+            try
+            {
+                byte[] buf = Encoding.ASCII.GetBytes("xyz" + new string(' ', 61));
+                Stopwatch watch = Stopwatch.StartNew();
+                Task<int> empty = Task.Run(() => server.StreamRead(buf, 0, 64));
+                Assert.True(empty.Wait(5000));
+                Assert.Equal(0, empty.Result);
+                Assert.InRange(watch.Elapsed.TotalSeconds, 0.5, 5);
+
+                byte[] query = Encoding.ASCII.GetBytes("SYST:ERR?\n");
+                server.StreamWrite(query, 0, query.Length);
+                bool waiting, available;
+                Assert.True(server.CheckParserStatus(5000, out waiting, out available) && available);
+                int count = server.StreamRead(buf, 3, 61);
+                Assert.Equal("xyz0,\"No error\"\n", Encoding.ASCII.GetString(buf, 0, 3 + count));
+            }
+            finally
+            {
+                server.StopAllServers();
             }
         }
     }

@@ -44,6 +44,10 @@ namespace HostMain.Tests
                 Assert.Equal(ContinuousTriggerEnum.Repeat, readTrigger.ContinuousMode);
                 Assert.Equal(ExtTrigSourceIdEnum.BNC2, readTrigger.SourceName);
                 Assert.Equal(PolarityEnum.EdgeNegative, readTrigger.Polarity);
+                service.SetParameters("app", 0, new LegacyTriggerSettings { Source = TriggerSourceEnum.External });
+                service.Send();
+                service.QueryParameters("app", 0, ref trigger, null);
+                Assert.Equal(TriggerSourceEnum.External, ((LegacyTriggerSettings)trigger).Source);
 
                 object sync = new IQOutputSyncParameters();
                 service.QueryParameters("app", 0, ref sync, null);

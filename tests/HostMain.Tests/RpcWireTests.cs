@@ -1,4 +1,9 @@
+using System;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using Agilent.SS.Host.Compact.Rpc;
+using Agilent.SS.Host.Compact.RpcServices;
 using Xunit;
 
 namespace HostMain.Tests
@@ -25,13 +30,19 @@ namespace HostMain.Tests
             public bool Flush() { return flushOutput(); }
         }
 
+        private static void Connect(out SocketRpcTransport server, out SocketRpcTransport client)
+        {
+            server = new SocketRpcTransport(0);
+            client = new SocketRpcTransport(FirmwareLink.LocalAddress, server.GetConnectionId());
+            Assert.True(client.ClientOpen());
+            Assert.True(server.ServerAccept());
+        }
+
         [Fact]
         public void ScalarsArraysAndMessagesLargerThanTheBufferCrossTheLink()
         {
-            SocketRpcTransport server = new SocketRpcTransport(0);
-            SocketRpcTransport client = new SocketRpcTransport(FirmwareLink.LocalAddress, server.GetConnectionId());
-            Assert.True(client.ClientOpen());
-            Assert.True(server.ServerAccept());
+            SocketRpcTransport server, client;
+            Connect(out server, out client);
             Transactor writer = new Transactor(client);
             Transactor reader = new Transactor(server);
 
@@ -66,6 +77,71 @@ namespace HostMain.Tests
 
             writer.Dispose();
             reader.Dispose();
+        }
+
+        private static void Send(SocketRpcTransport transport, params byte[][] parts)
+        {
+            byte[] data = parts.SelectMany(p => p).ToArray();
+            int written;
+            Assert.True(transport.Write(data, data.Length, out written));
+        }
+
+        /// <summary>
+        /// The header of a byte array parameter: its type and its byte count.
+        /// </summary>
+        private static byte[] ByteArrayHeader(int count)
+        {
+            return BitConverter.GetBytes((short)(4097 | 16384)).Concat(BitConverter.GetBytes(count)).ToArray();
+        }
+
+        [Fact]
+        public void AValueArrivingInPartsIsReadWholeAndABrokenLinkFailsEveryCall()
+        {
+            SocketRpcTransport server, client;
+            Connect(out server, out client);
+            Transactor reader = new Transactor(server);
+
+            byte[] data = Enumerable.Range(0, 100).Select(i => (byte)i).ToArray();
+            byte[] value = new byte[100];
+            Send(client, ByteArrayHeader(100), data.Take(50).ToArray());
+            Task<bool> get = Task.Run(() => reader.Get(value, 100));
+            Thread.Sleep(300);
+            Send(client, data.Skip(50).Take(25).ToArray());
+            Thread.Sleep(300);
+            Send(client, data.Skip(75).ToArray());
+            Assert.True(get.Wait(5000) && get.Result);
+            Assert.Equal(data, value);
+
+            Send(client, ByteArrayHeader(5000), data);
+            client.Dispose();
+            Task<bool> large = Task.Run(() => reader.Get(new byte[5000], 5000));
+            Assert.True(large.Wait(5000));
+            Assert.False(large.Result);
+            Assert.False(reader.Get(new int[1], 1));
+            Assert.False(reader.Get(new int[1], 1));
+
+            Task<bool> put = Task.Run(() => reader.Put(new byte[10000], 10000));
+            Assert.True(put.Wait(5000));
+            Assert.False(put.Result);
+            reader.Dispose();
+        }
+
+        [Fact]
+        public void AResponseWithAnErrorCodeOrAWrongCookieFailsTheCall()
+        {
+            SocketRpcTransport server, transport;
+            Connect(out server, out transport);
+            FirmwareHostRpcClient client = new FirmwareHostRpcClient(transport);
+            int written;
+
+            Assert.True(server.Write(new[] { 484315701, 0, 1 }, 0, 12, out written));
+            Assert.False(client.ResetLicenseIteration());
+            Assert.True(server.Write(new[] { 484315700, 0, 0 }, 0, 12, out written));
+            Assert.False(client.ResetLicenseIteration());
+            Assert.True(server.Write(new[] { 484315701, 0, 1 << 16 }, 0, 12, out written));
+            Assert.True(client.ResetLicenseIteration());
+            client.Dispose();
+            server.Dispose();
         }
     }
 }

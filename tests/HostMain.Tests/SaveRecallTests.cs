@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text;
+using Agilent.SS.Api;
 using Agilent.SS.Api.Configuration;
 using Agilent.SS.Application;
 using Agilent.SS.Host.Compact;
@@ -87,12 +88,18 @@ namespace HostMain.Tests
             using (ControllerSession session = new ControllerSession(new SizedApplication()))
             {
                 HostCommandRpcDispatch dispatch = new HostCommandRpcDispatch();
+                Assert.False(dispatch.PresetState());
+                Assert.False(dispatch.SystemSetRTBoardInfo(1, new byte[0], 0, new byte[0], 0, new byte[0], 0, new byte[0], 0, 0, 0, 0));
                 new ArmadaCoreRpcManager(ConnectivityServer.Instance).RegisterInstrumentController(session.Controller);
                 Assert.True(dispatch.SaveState());
                 FirmwareStandIn firmware = session.Link.Firmware;
                 Assert.Equal(new[] { "data=(4096 bytes) dataEnd=False", "data=(4096 bytes) dataEnd=False", "data= dataEnd=True" },
                     firmware.HostCalls.Where(c => c.Contains("SaveStateData")).Select(c => c.Substring(c.IndexOf("data="))));
                 Assert.Equal(2 * 4096, firmware.SavedState.Length);
+
+                string file = Path.Combine(session.Link.Root, "new.state");
+                session.Controller.ProcessProcedure(ProcedureType.Save, file);
+                Assert.Equal(firmware.SavedState, File.ReadAllBytes(file));
 
                 Assert.True(dispatch.SetAuxOperatingMode(0));
                 Assert.Equal(Agilent.SS.Api.AuxPortOperatingModeEnum.Target, session.Controller.AuxPortService.OperatingMode);

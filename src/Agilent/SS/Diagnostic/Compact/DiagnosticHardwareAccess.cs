@@ -165,6 +165,7 @@ namespace Agilent.SS.Diagnostic.Compact
                                 OnSelfTestBegin();
                             }
                             // read board description
+                            SelectBoard(boardType, boardIndex, 0);
                             SelectComponent(BoardComponentType.FXFpgaRegisterAccess);
                             hwId = ReadRegisterData(0x0, 16);
                             optionFlags = ReadRegisterData(0x58, 16);

@@ -119,10 +119,9 @@ namespace Agilent.SS.Hardware.Component.Compact
                 if (dataSourceDesc.Id == m_channelPayload[channelIndex].dataFile)
                 {
 
-                    // The result is dereferenced without a null check, so a source that
-                    // disappeared after the first download throws here.
+                    // A source that disappeared after the first download counts as changed.
                     var lastDataDesc = fileSystem.GetDescriptor(dataSourceDesc.Id) as SigGenDataSourceDescription;
-                    if (lastDataDesc.LastModifiedTime == m_channelPayload[channelIndex].dataFileLastModifiedTime)
+                    if (lastDataDesc != null && lastDataDesc.LastModifiedTime == m_channelPayload[channelIndex].dataFileLastModifiedTime)
                     {
                         // The destination file's timestamp is checked as well, because a non-user
                         // download overwrites the same file.
@@ -233,7 +232,7 @@ namespace Agilent.SS.Hardware.Component.Compact
                         eventArgs = new Api.DownloadProgressEventArgs(true);
                         eventArgs.DownloadItem = dataSource;
                         RaiseDownloadProgressEvent(eventArgs);
-                        break;
+                        return;
                     }
                     Trace.WriteLine("Bytes toBeRead = " + count.ToString());
                     // Need to check the endianess to change the packet of byte data.
@@ -283,7 +282,7 @@ namespace Agilent.SS.Hardware.Component.Compact
                 eventArgs = new Api.DownloadProgressEventArgs();
                 eventArgs.DownloadItem = dataSource;
                 eventArgs.Progress = 100;
-                // 100 percent is reported even after an abort broke out of the loop.
+                // An abort returned from the loop above, so 100 percent means a complete payload.
                 RaiseDownloadProgressEvent(eventArgs);
             }
             finally
