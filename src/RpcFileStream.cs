@@ -31,12 +31,12 @@ namespace Agilent.SS.Host.Compact
             m_rpc = ServiceProvider.GetService<FirmwareHostRpcClient>();
             if (m_rpc != null)
             {
+                byte[] name = System.Text.Encoding.UTF8.GetBytes(fileName);
                 // CreateNew fails on an existing file, and OpenOrCreate creates a missing one.
                 if (createMode == FileMode.CreateNew || createMode == FileMode.OpenOrCreate)
                 {
-                    byte[] path = System.Text.Encoding.UTF8.GetBytes(fileName);
                     long size, lastModified;
-                    bool exists = m_rpc.FileSystemGetAttribs(path, path.Length, out size, out lastModified) && size >= 0;
+                    bool exists = m_rpc.FileSystemGetAttribs(name, name.Length, out size, out lastModified) && size >= 0;
                     if (exists && createMode == FileMode.CreateNew)
                         throw new IOException(String.Format("The file {0} already exists.", fileName));
                     if (!exists && createMode == FileMode.OpenOrCreate)
@@ -73,7 +73,6 @@ namespace Agilent.SS.Host.Compact
                 // For Truncate or other unmapped modes, no open is attempted.
                 if (string.Compare(openMode, "") != 0)
                 {
-                    byte[] name = System.Text.Encoding.UTF8.GetBytes(fileName);
                     byte[] mode = System.Text.Encoding.UTF8.GetBytes(openMode);
                     m_rpc.FileOpen(name, name.Length, mode, mode.Length, out m_fh);
                     if (m_fh != INVALID_RPC_FH)
